@@ -186,6 +186,22 @@ namespace Alririo.Empowering.ePerformance.Models
 
         #region public function
 
+        /// <summary>
+        /// The service name and registry paths are the memory-check service's own.
+        /// </summary>
+        public MemoryModel()
+        {
+            serviceName = "PriroNorice";
+            autoMemOptStateRegistry = frameworkRegistry + "Plugins\\ePerformance\\Configuration\\AutoMemOpt";
+            autoInformStateRegistry = frameworkRegistry + "Plugins\\ePerformance\\Configuration\\AutoInform";
+            portRegistry = frameworkRegistry + "Plugins\\ePerformance\\Configuration\\Port";
+            waitStatus = TimeSpan.FromSeconds(30);
+            memOptMutex = new Mutex();
+            memInfo = new MemoryInfoEx.MEMORYSTATUSEX();
+            MemoryInfoEx.GetGlobalMemoryStatusEx(ref memInfo);
+            totalPhysicalMemory = (long)memInfo.ullTotalPhys;
+        }
+
         public ulong TotalPhysicalMemory
         {
             get { return (ulong)totalPhysicalMemory; }
