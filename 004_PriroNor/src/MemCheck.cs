@@ -13,7 +13,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Lifetime;
 using System.Runtime.InteropServices;
 using Alririo.Empowering.Shared;
-using Alririo.Empowering.Shared.NativeMethods;
+using Alririo.Empowering.ePerformance.Models;
 using Alririo.Empowering.ePerformance.PopupWindow;
 
 namespace PriroNor
@@ -229,7 +229,7 @@ namespace Alririo.Empowering.ePerformance.PriroNor
         /// </summary>
         private System.ComponentModel.Container components = null;
 
-        private MemoryInfo.MEMORY_INFO memInfo = new MemoryInfo.MEMORY_INFO();
+        private MemoryInfoEx.MEMORY_INFO memInfo = new MemoryInfoEx.MEMORY_INFO();
 
         public Service()
         {
@@ -299,7 +299,7 @@ namespace Alririo.Empowering.ePerformance.PriroNor
         {
             get
             {
-                MemoryInfo.GlobalMemoryStatus(ref memInfo);
+                MemoryInfoEx.GlobalMemoryStatus(ref memInfo);
                 return (byte)memInfo.dwMemoryLoad;
             }
         }
