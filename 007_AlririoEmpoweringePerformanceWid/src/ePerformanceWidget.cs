@@ -281,9 +281,9 @@ namespace Alririo.Empowering.ePerformance.Widget
             // An area counts only if its flag is set in ExpressDiskSetting; e.g. a setting with
             // TmpInternetFiles and RecycleBin but not TmpSystemFiles records two sizes and leaves
             // previousTmpSystemFiles at 0.
-            this.previousTmpInternetFiles = ((int)this.disk.ExpressDiskSetting & (int)DiskItem.TmpInternetFiles) == (int)DiskItem.TmpInternetFiles ? this.disk.TmpInternetFilesSize : 0;
-            this.previousTmpSystemFiles = ((int)this.disk.ExpressDiskSetting & (int)DiskItem.TmpSystemFiles) == (int)DiskItem.TmpSystemFiles ? this.disk.TmpSystemFilesSize : 0;
-            this.previousRecycleBin = ((int)this.disk.ExpressDiskSetting & (int)DiskItem.RecycleBin) == (int)DiskItem.RecycleBin ? this.disk.RecycleBinSize : 0;
+            this.previousTmpInternetFiles = ((int)this.disk.ExpressDiskSetting & (int)ExpressDiskSetting.TmpInternetFiles) == (int)ExpressDiskSetting.TmpInternetFiles ? this.disk.TmpInternetFilesSize : 0;
+            this.previousTmpSystemFiles = ((int)this.disk.ExpressDiskSetting & (int)ExpressDiskSetting.TmpSystemFiles) == (int)ExpressDiskSetting.TmpSystemFiles ? this.disk.TmpSystemFilesSize : 0;
+            this.previousRecycleBin = ((int)this.disk.ExpressDiskSetting & (int)ExpressDiskSetting.RecycleBin) == (int)ExpressDiskSetting.RecycleBin ? this.disk.RecycleBinSize : 0;
             this.currentFreedDiskSpace = 0;
 
             // reset drawing control
