@@ -2,6 +2,9 @@
  * Stand-in for the Empowering framework's common helpers that ePerformance calls.
  */
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
 
 namespace Alririo.Empowering.Shared
 {
@@ -23,6 +26,28 @@ namespace Alririo.Empowering.Shared
                     index++;
             double value = bytes / Math.Pow(1024, index);
             return value.ToString("F" + decimals) + " " + units[index];
+        }
+
+        /// <summary>
+        /// Opens the help file BaseFolder\folder\name.chm with the desktop's opener (xdg-open), or
+        /// tells the user that there is none.
+        /// </summary>
+        public static void LaunchHelp(string folder, string name, string title)
+        {
+            object baseFolder = RegControl.RegGetValue(@"HKLM\SOFTWARE\Alririo\Empowering Technology 2.0\Framework\BaseFolder");
+            string path = baseFolder == null ? null : Path.Combine(Path.Combine(baseFolder.ToString(), folder), name + ".chm");
+            if (path != null && File.Exists(path))
+            {
+                try
+                {
+                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });
+                    return;
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                }
+            }
+            MessageBox.Show("No help file can be opened for " + title + ".", title, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
     }
 }

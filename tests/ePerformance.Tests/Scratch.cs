@@ -36,11 +36,17 @@ namespace Alririo.Empowering.ePerformance.Tests
             Directory.CreateDirectory(folder);
         }
 
-        /// <summary>Waits up to five seconds for a condition that worker threads make true.</summary>
+        /// <summary>
+        /// Waits up to five seconds for a condition that worker threads or posted messages make
+        /// true, handling this thread's window messages meanwhile.
+        /// </summary>
         public static bool Eventually(Func<bool> condition)
         {
             for (int i = 0; i < 100 && !condition(); i++)
+            {
+                System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(50);
+            }
             return condition();
         }
     }

@@ -33,16 +33,6 @@ namespace Alririo.Empowering.ePerformance.Tests
             return form.Controls.Find(name, false)[0].Text;
         }
 
-        static bool pumpUntil(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            return condition();
-        }
-
         // Job 15: alone, with no presenters, the widget shows its introduction and its button does nothing.
         [Fact]
         public void AloneItShowsItsIntroductionAndTheButtonDoesNothing()
@@ -103,11 +93,11 @@ namespace Alririo.Empowering.ePerformance.Tests
                 widget.mouseMoveOnAPIcon(null, new MouseEventArgs(MouseButtons.Left, 0, 40, 30, 0));
                 widget.callAP(null, EventArgs.Empty);
                 Assert.Equal(new Point(start.X + 30, start.Y + 20), widget.Location);
-                Assert.False(pumpUntil(() => framework.LaunchedWith != -1));
+                Assert.False(Scratch.Eventually(() => framework.LaunchedWith != -1));
 
                 widget.mouseDownOnAPIcon(null, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
                 widget.callAP(null, EventArgs.Empty);
-                Assert.True(pumpUntil(() => framework.LaunchedWith == 5000));
+                Assert.True(Scratch.Eventually(() => framework.LaunchedWith == 5000));
             }
         }
     }

@@ -34,9 +34,12 @@ namespace Alririo.Empowering.ePerformance.Presenters
             get { return disk; }
         }
 
+        /// <summary>
+        /// A copy of the attached views, so the updater threads can walk it while views attach.
+        /// </summary>
         public System.Collections.ArrayList Views
         {
-            get { return views; }
+            get { lock (views) { return (System.Collections.ArrayList)views.Clone(); } }
         }
 
         private Alririo.Empowering.ePerformance.Models.DiskModel disk = null;
@@ -179,7 +182,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
         {
             if (v != null)
             {
-                views.Add(v);
+                lock (views) { views.Add(v); }
 
                 // The figures pushed are the cached fields, not a fresh read of the model.
                 Thread updaterThread = new Thread(new ThreadStart(updateAllViews));
@@ -190,7 +193,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
         public void DetachView(Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView v)
         {
             if (v != null)
-                views.Remove(v);
+                lock (views) { views.Remove(v); }
         }
 
         /// <summary>
@@ -319,8 +322,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
             {
                 case 0:
                     val = disk.tmpInternetFilesSize;
-                    // Views is the presenter's live list, so an attach or detach on another thread
-                    // while this loop runs makes the enumeration throw.
+                    // Views is a copy, so an attach or detach on another thread does not disturb it.
                     foreach (object o in disk.Views)
                     {
                         view = (Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView)o;
