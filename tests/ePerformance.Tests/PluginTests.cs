@@ -70,7 +70,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             int updates = 0;
             plugin.OnUpdateApp += delegate { updates++; };
             Assert.Matches(new Regex(@"^Alririo ePerformance Management - free memory: \d+\.\d MB$"), plugin.Tooltip);
-            Assert.True(Scratch.Eventually(() => updates > 0) || Scratch.Eventually(() => updates > 0));
+            Assert.True(Scratch.Eventually(() => updates > 0, 7));
         }
 
         // Job 3: the images come from the plug-in's resources; without a cursor file the hand is used.

@@ -37,12 +37,12 @@ namespace Alririo.Empowering.ePerformance.Tests
         }
 
         /// <summary>
-        /// Waits up to five seconds for a condition that worker threads or posted messages make
-        /// true, handling this thread's window messages meanwhile.
+        /// Waits up to the given seconds for a condition that worker threads or posted messages
+        /// make true, handling this thread's window messages meanwhile.
         /// </summary>
-        public static bool Eventually(Func<bool> condition)
+        public static bool Eventually(Func<bool> condition, int seconds = 5)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
             {
                 System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(50);

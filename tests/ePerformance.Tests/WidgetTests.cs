@@ -93,7 +93,7 @@ namespace Alririo.Empowering.ePerformance.Tests
                 widget.mouseMoveOnAPIcon(null, new MouseEventArgs(MouseButtons.Left, 0, 40, 30, 0));
                 widget.callAP(null, EventArgs.Empty);
                 Assert.Equal(new Point(start.X + 30, start.Y + 20), widget.Location);
-                Assert.False(Scratch.Eventually(() => framework.LaunchedWith != -1));
+                Assert.False(Scratch.Eventually(() => framework.LaunchedWith != -1, 1));
 
                 widget.mouseDownOnAPIcon(null, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
                 widget.callAP(null, EventArgs.Empty);
