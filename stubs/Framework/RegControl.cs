@@ -25,9 +25,6 @@ namespace Alririo.Empowering.Shared
             {
                 case "HKLM": case "HKEY_LOCAL_MACHINE": return Registry.LocalMachine;
                 case "HKCU": case "HKEY_CURRENT_USER": return Registry.CurrentUser;
-                case "HKCR": case "HKEY_CLASSES_ROOT": return Registry.ClassesRoot;
-                case "HKU": case "HKEY_USERS": return Registry.Users;
-                case "HKCC": case "HKEY_CURRENT_CONFIG": return Registry.CurrentConfig;
                 default: throw new ArgumentException("Unknown registry hive: " + hive);
             }
         }

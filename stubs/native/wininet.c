@@ -120,12 +120,11 @@ int FindCloseUrlCache(void *handle)
     return 1;
 }
 
-/* A null pattern enumerates content and cookies; "cookie:" the cookies, "visited:" the history. */
+/* A null pattern enumerates content and cookies; "visited:" the history. */
 void *FindFirstUrlCacheEntry(const char *pattern, INTERNET_CACHE_ENTRY_INFO *info, int *size)
 {
     enumeration *e = calloc(1, sizeof *e);
     if (!pattern || !*pattern) { list_kind(e, 0); list_kind(e, 1); }
-    else if (!strcasecmp(pattern, "cookie:")) list_kind(e, 1);
     else if (!strcasecmp(pattern, "visited:")) list_kind(e, 2);
     if (next(e, info, size)) return e;
     int error = errno;
