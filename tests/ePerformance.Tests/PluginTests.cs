@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Alririo.Empowering.ePerformance.Plugin;
@@ -73,16 +74,65 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.True(Scratch.Eventually(() => updates > 0, 7));
         }
 
-        // Job 3: the images come from the plug-in's resources; without a cursor file the hand is used.
+        // Job 3: the images come from the plug-in's resources; without a cursor file the hand is
+        // used, and a cursor file under the base folder is the cursor that a control wears.
         [Fact]
-        public void ImagesComeFromTheResourcesAndTheCursorIsTheHand()
+        public void ImagesComeFromTheResourcesAndTheCursorFromItsFileElseTheHand()
         {
             Assert.Equal(48, plugin.AppIcon.Width);
             Assert.Equal(48, plugin.AppHoverImage[0].Width);
             Assert.Equal(160, plugin.AppHoverTextImage.Width);
             Assert.Equal(48, plugin.AppFormImage.Width);
             Assert.Equal(160, plugin.AppFormTextImage.Width);
+            string baseFolder = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "cursor");
+            Scratch.Clear(Path.Combine(baseFolder, "ePerformance"));
+            RegControl.RegSetValue(@"HKLM\SOFTWARE\Alririo\Empowering Technology 2.0\Framework\BaseFolder", baseFolder);
             Assert.Same(Cursors.Hand, plugin.AppDNDCursor);
+
+            File.WriteAllBytes(Path.Combine(baseFolder, "ePerformance", "ePerformance.cur"), monochromeCursor());
+            Cursor cursor = new ePerformancePlugin().AppDNDCursor;
+            Assert.NotSame(Cursors.Hand, cursor);
+            Control icon = new Control { Size = new System.Drawing.Size(48, 48), Cursor = cursor };
+            host.Controls.Add(icon);
+            icon.BringToFront();
+            Cursor.Position = icon.PointToScreen(new System.Drawing.Point(24, 24));
+            Assert.True(Scratch.Eventually(() => shownCursor() == "32x32 hot 5,9 top ffffffff bottom ff000000"));
+        }
+
+        // A cursor file of one 32x32 image, one bit a pixel, hotspot (5, 9): white above, black below.
+        static byte[] monochromeCursor()
+        {
+            MemoryStream file = new MemoryStream();
+            BinaryWriter write = new BinaryWriter(file);
+            foreach (short value in new short[] { 0, 2, 1, 0x2020, 0, 5, 9, 304, 0, 22, 0, 40, 0, 32, 0, 64, 0, 1, 1 })
+                write.Write(value);
+            write.Write(new byte[24]);
+            write.Write(new byte[] { 0, 0, 0, 0, 255, 255, 255, 0 });
+            write.Write(new byte[64]);
+            write.Write(Enumerable.Repeat((byte)255, 64).ToArray());
+            write.Write(new byte[128]);
+            return file.ToArray();
+        }
+
+        [DllImport("libX11.so.6")]
+        static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")]
+        static extern int XCloseDisplay(IntPtr display);
+        [DllImport("libXfixes.so.3")]
+        static extern IntPtr XFixesGetCursorImage(IntPtr display);
+
+        // The cursor that the X server shows: size, hotspot, and its top-left and bottom-left pixels.
+        static string shownCursor()
+        {
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            IntPtr image = XFixesGetCursorImage(display);
+            int width = Marshal.ReadInt16(image, 4), height = Marshal.ReadInt16(image, 6);
+            IntPtr pixels = Marshal.ReadIntPtr(image, 24);
+            string shown = string.Format("{0}x{1} hot {2},{3} top {4:x8} bottom {5:x8}", width, height,
+                Marshal.ReadInt16(image, 8), Marshal.ReadInt16(image, 10),
+                (uint)Marshal.ReadInt64(pixels), (uint)Marshal.ReadInt64(pixels, 8 * width * (height - 1)));
+            XCloseDisplay(display);
+            return shown;
         }
 
         // Job 4: each function button enters its page; ShowPage goes back to Express.
