@@ -68,9 +68,14 @@ namespace Alririo.Empowering.ePerformance.Models
         public static extern int SHQueryRecycleBin(
             string pszRootPath,		//電腦的根路徑
             ref SHQUERYBININFO pSHQueryRBInfo);
+        [DllImport("shell32.dll", CharSet=CharSet.Auto, SetLastError=true, EntryPoint="SHQueryRecycleBin")]
+        public static extern int SHQueryRecycleBin64(
+            string pszRootPath,
+            ref SHQUERYBININFO64 pSHQueryRBInfo);
 
         // Instance variables.
         private SHQUERYBININFO rb;
+        private SHQUERYBININFO64 rb64;
         private Thread emptyTmpInternetFilesThread = null;
         private Thread emptyTmpSystemFilesThread = null;
         private Thread emptyInterntCookiesThread = null;
@@ -86,6 +91,7 @@ namespace Alririo.Empowering.ePerformance.Models
             // Recycle Bin information initialization.
             this.rb = new SHQUERYBININFO();
             this.rb.cbSize = Marshal.SizeOf( typeof( SHQUERYBININFO ) );
+            this.rb64.cbSize = Marshal.SizeOf( typeof( SHQUERYBININFO64 ) );
         }
 
         private enum CacheEnumeratorType
@@ -160,7 +166,7 @@ namespace Alririo.Empowering.ePerformance.Models
             FileInfo tempFileInfo = null;
 
             // The buffer always holds the current entry at the top of the loop; the loop leaves
-            // only when FindNextUrlCacheEntry reports ERROR_NO_MORE_ITEMS.
+            // when FindNextUrlCacheEntry reports ERROR_NO_MORE_ITEMS or fails again on its retry.
             while (true)
             {
                 // Cast the buffer allocated by PInvoke to the structure.
@@ -208,7 +214,8 @@ namespace Alririo.Empowering.ePerformance.Models
                         {
                             // This call reuses the enumeration buffer, so itemInfo, which was
                             // copied out as a struct before the call, is what supplies the URL
-                            // afterwards.
+                            // afterwards. The size passed is the whole buffer's.
+                            firstCacheEntryInfoBufferSize = fciebs;
                             if (GetUrlCacheEntryInfo(Marshal.PtrToStringAuto(itemInfo.lpszSourceUrlName),
                                 firstCacheEntryInfo, ref firstCacheEntryInfoBufferSize))
                             {
@@ -239,8 +246,9 @@ namespace Alririo.Empowering.ePerformance.Models
                         // ReAllocHGlobal may move the block, so the returned pointer replaces the
                         // old one before the retry.
                         firstCacheEntryInfo = Marshal.ReAllocHGlobal(firstCacheEntryInfo, (IntPtr)fciebs);
-                        //Try again 
-                        FindNextUrlCacheEntry(pcei, firstCacheEntryInfo, ref nextCacheEntryInfoBufferSize);
+                        //Try again; an entry that still cannot be read ends the enumeration.
+                        if (!FindNextUrlCacheEntry(pcei, firstCacheEntryInfo, ref nextCacheEntryInfoBufferSize))
+                            break;
                     }
                 }
             }
@@ -354,7 +362,12 @@ namespace Alririo.Empowering.ePerformance.Models
             get
             {
                 // An empty root path queries the recycle bins of all drives; the result is written
-                // into the reused rb struct.
+                // into the reused rb struct, or rb64 in a 64-bit process.
+                if (IntPtr.Size == 8)
+                {
+                    SHQueryRecycleBin64(String.Empty, ref rb64);
+                    return rb64.i64Size;
+                }
                 SHQueryRecycleBin(String.Empty, ref rb);
                 return rb.i64Size;
             }
@@ -433,7 +446,7 @@ namespace Alririo.Empowering.ePerformance.Models
                     emptyTmpInternetFilesThread = new Thread(new ThreadStart(emptyTmpInternetFiles));
                     emptyTmpInternetFilesThread.Start();
                 }
-                else if ((emptyTmpInternetFilesThread.ThreadState | ThreadState.Stopped) == ThreadState.Stopped)
+                else if ((emptyTmpInternetFilesThread.ThreadState & ThreadState.Stopped) == ThreadState.Stopped)
                 {
                     emptyTmpInternetFilesThread = new Thread(new ThreadStart(emptyTmpInternetFiles));
                     emptyTmpInternetFilesThread.Start();
@@ -465,7 +478,7 @@ namespace Alririo.Empowering.ePerformance.Models
                     emptyTmpSystemFilesThread = new Thread(new ThreadStart(emptyTmpSystemFiles));
                     emptyTmpSystemFilesThread.Start();
                 }
-                else if ((emptyTmpSystemFilesThread.ThreadState | ThreadState.Stopped) == ThreadState.Stopped)
+                else if ((emptyTmpSystemFilesThread.ThreadState & ThreadState.Stopped) == ThreadState.Stopped)
                 {
                     emptyTmpSystemFilesThread = new Thread(new ThreadStart(emptyTmpSystemFiles));
                     emptyTmpSystemFilesThread.Start();
@@ -495,7 +508,7 @@ namespace Alririo.Empowering.ePerformance.Models
                     emptyInterntCookiesThread = new Thread(new ThreadStart(emptyInternetCookies));
                     emptyInterntCookiesThread.Start();
                 }
-                else if ((emptyInterntCookiesThread.ThreadState | ThreadState.Stopped) == ThreadState.Stopped)
+                else if ((emptyInterntCookiesThread.ThreadState & ThreadState.Stopped) == ThreadState.Stopped)
                 {
                     emptyInterntCookiesThread = new Thread(new ThreadStart(emptyInternetCookies));
                     emptyInterntCookiesThread.Start();
@@ -525,7 +538,7 @@ namespace Alririo.Empowering.ePerformance.Models
                     emptyRecycleBinThread = new Thread(new ThreadStart(emptyRecycleBin));
                     emptyRecycleBinThread.Start();
                 }
-                else if ((emptyRecycleBinThread.ThreadState | ThreadState.Stopped) == ThreadState.Stopped)
+                else if ((emptyRecycleBinThread.ThreadState & ThreadState.Stopped) == ThreadState.Stopped)
                 {
                     emptyRecycleBinThread = new Thread(new ThreadStart(emptyRecycleBin));
                     emptyRecycleBinThread.Start();
@@ -557,7 +570,7 @@ namespace Alririo.Empowering.ePerformance.Models
                     emptyRecentlyAccessedURLsThread = new Thread(new ThreadStart(emptyRecentlyAccessedURLsProc));
                     emptyRecentlyAccessedURLsThread.Start();
                 }
-                else if ((emptyRecentlyAccessedURLsThread.ThreadState | ThreadState.Stopped) == ThreadState.Stopped)
+                else if ((emptyRecentlyAccessedURLsThread.ThreadState & ThreadState.Stopped) == ThreadState.Stopped)
                 {
                     emptyRecentlyAccessedURLsThread = new Thread(new ThreadStart(emptyRecentlyAccessedURLsProc));
                     emptyRecentlyAccessedURLsThread.Start();
@@ -637,7 +650,7 @@ namespace Alririo.Empowering.ePerformance.Models
                     emptySavedInternetPwdsThread = new Thread(new ThreadStart(emptySavedInternetPwds));
                     emptySavedInternetPwdsThread.Start();
                 }
-                else if ((emptySavedInternetPwdsThread.ThreadState | ThreadState.Stopped) == ThreadState.Stopped)
+                else if ((emptySavedInternetPwdsThread.ThreadState & ThreadState.Stopped) == ThreadState.Stopped)
                 {
                     emptySavedInternetPwdsThread = new Thread(new ThreadStart(emptySavedInternetPwds));
                     emptySavedInternetPwdsThread.Start();
@@ -691,7 +704,7 @@ namespace Alririo.Empowering.ePerformance.Models
 
         /// <summary>
         /// Explicit offsets give a packed 20-byte layout: a 4-byte size followed directly by two
-        /// 8-byte counts with no padding between them.
+        /// 8-byte counts with no padding between them, as in a 32-bit process.
         /// </summary>
         [StructLayout(LayoutKind.Explicit, Size = 20)]
         public struct SHQUERYBININFO
@@ -701,6 +714,17 @@ namespace Alririo.Empowering.ePerformance.Models
             [FieldOffset(4)]
             public Int64 i64Size;
             [FieldOffset(12)]
+            public Int64 i64NumItems;
+        }
+
+        /// <summary>
+        /// In a 64-bit process the structure is not packed: 24 bytes, the counts at 8 and 16.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct SHQUERYBININFO64
+        {
+            public Int32 cbSize;
+            public Int64 i64Size;
             public Int64 i64NumItems;
         }
 

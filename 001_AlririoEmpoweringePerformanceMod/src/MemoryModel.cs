@@ -240,6 +240,7 @@ namespace Alririo.Empowering.ePerformance.Models
                     {
                         autoMemOptController.ExecuteCommand((int)PipeCommand.STOP);                        
                     }
+                    autoMemOptController.Close();
                 }
             }
         }
@@ -262,6 +263,7 @@ namespace Alririo.Empowering.ePerformance.Models
                     {
                         autoInformController.ExecuteCommand((int)PipeCommand.AUTOINFOMSTOP);
                     }
+                    autoInformController.Close();
                 }
             }
         }
@@ -344,7 +346,8 @@ namespace Alririo.Empowering.ePerformance.Models
                     }
                     catch (RemotingException)
                     {
-                        
+                        if (ChannelServices.GetChannel(channel.ChannelName) == channel)
+                            ChannelServices.UnregisterChannel(channel);
                     }
                     catch
                     {

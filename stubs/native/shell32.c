@@ -1,6 +1,7 @@
 /*
  * Stand-in for the Recycle Bin functions of Windows' shell32.dll, over the freedesktop Trash:
- * $XDG_DATA_HOME/Trash (else ~/.local/share/Trash), its files/ and info/ folders.
+ * $XDG_DATA_HOME/Trash (else ~/.local/share/Trash), its files/ and info/ folders. As in Windows'
+ * headers, SHQUERYRBINFO is packed in a 32-bit process and naturally aligned (24 bytes) in a 64-bit one.
  */
 #define _XOPEN_SOURCE 700
 #include <ftw.h>
@@ -11,9 +12,14 @@
 #include <dirent.h>
 #include <sys/stat.h>
 
+#ifndef __LP64__
 #pragma pack(push, 1)
+#endif
 typedef struct { int32_t cbSize; int64_t i64Size; int64_t i64NumItems; } SHQUERYBININFO;
+#ifndef __LP64__
 #pragma pack(pop)
+#endif
+#define E_INVALIDARG ((int)0x80070057)
 
 static __thread int64_t total;
 
@@ -36,9 +42,11 @@ static int remove_entry(const char *path, const struct stat *st, int flag, struc
     return 0;
 }
 
-/* The size and item count of the whole Trash; the root path is not looked at. */
+/* The size and item count of the whole Trash; the root path is not looked at. A cbSize other than
+ * the structure's size is refused, and nothing is written. */
 int SHQueryRecycleBin(const char *root, SHQUERYBININFO *info)
 {
+    if (info->cbSize != (int32_t)sizeof *info) return E_INVALIDARG;
     char files[4096];
     trash_folder(files, sizeof files, "files");
     int64_t items = 0;

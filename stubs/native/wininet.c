@@ -3,6 +3,7 @@
  * $XDG_CACHE_HOME/wininet (else ~/.cache/wininet), with Content, Cookies and History: each file one
  * entry, its local file the file itself, its URL its name ("Cookie:" and "Visited:" before the
  * name of a cookie and a history entry). Errors go out through errno, as GetLastError reads them.
+ * The size argument comes back as the bytes an entry takes, whether it was copied or did not fit.
  */
 #include <dirent.h>
 #include <errno.h>
@@ -96,6 +97,7 @@ static int fill(const char *url, INTERNET_CACHE_ENTRY_INFO *info, int *size)
     info->CacheEntryType = kinds[kind].type;
     info->dwSizeLow = (int)(st.st_size & 0xFFFFFFFF);
     info->dwSizeHigh = (int)((uint64_t)st.st_size >> 32);
+    *size = needed;
     return 1;
 }
 

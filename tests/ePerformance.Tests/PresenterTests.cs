@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Alririo.Empowering.ePerformance.Models;
 using Alririo.Empowering.ePerformance.PresenterInterfaces;
 using Alririo.Empowering.ePerformance.Presenters;
 using Alririo.Empowering.Shared;
+using Alririo.Empowering.Shared.Patterns;
 using Xunit;
 
 namespace Alririo.Empowering.ePerformance.Tests
@@ -42,6 +44,19 @@ namespace Alririo.Empowering.ePerformance.Tests
         public DiskPresenter Disk { get; set; }
         public SpeedPresenter Speed { get; set; }
         public Control ControlObject { get { return null; } }
+    }
+
+    /// <summary>Counts a model's notifications and keeps the notifying thread running until released.</summary>
+    class HoldingObserver : IObserver
+    {
+        public volatile bool Release;
+        public int Updates;
+        public void Update(int type)
+        {
+            Interlocked.Increment(ref Updates);
+            while (!Release)
+                Thread.SpinWait(1000);
+        }
     }
 
     /// <summary>The six disk categories, filled with known amounts.</summary>
@@ -164,6 +179,33 @@ namespace Alririo.Empowering.ePerformance.Tests
                 disk.ExpressDiskSetting);
             disk.EmptyExpressDiskSetting(false);
             Assert.Equal(new long[] { 0, 0, 2, 0, 3, 3 }, read(disk));
+        }
+
+        // Job 10: emptying again while the first worker still runs starts no second worker.
+        [Fact]
+        public void EmptyingAgainWhileTheWorkerRunsStartsNoSecondWorker()
+        {
+            DiskModel model = new DiskModel();
+            HoldingObserver observer = new HoldingObserver();
+            model.Attach(observer);
+            model.EmptyRecycleBin(true);
+            Assert.True(Scratch.Eventually(() => observer.Updates == 1));
+            model.EmptyRecycleBin(true);
+            observer.Release = true;
+            Assert.False(Scratch.Eventually(() => observer.Updates > 1, 1));
+        }
+
+        // Jobs 9 and 10: history entries are counted and emptied whatever the length of the one before.
+        [Fact]
+        public void HistoryEntriesOfEveryLengthAreCountedAndEmptied()
+        {
+            Scratch.Clear(Scratch.Cache("History"));
+            for (int i = 1; i <= 8; i++)
+                Scratch.Write(Scratch.Cache("History"), "site" + new string('x', i * 9) + ".test", 1);
+            DiskModel model = new DiskModel();
+            Assert.Equal(8, model.RecentlyAccessedURLsNumber);
+            model.EmptyRecentlyAccessedURLs(false);
+            Assert.Empty(Directory.GetFiles(Scratch.Cache("History")));
         }
 
         [Fact]
