@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.Configuration.Install;
 using System.Diagnostics;
@@ -249,7 +250,11 @@ namespace Alririo.Empowering.ePerformance.PriroNor
                 port = Convert.ToInt32(tmp);
             }
 
-            TcpChannel rchannel = new TcpChannel(port);
+            // Only this machine's clients are served: the channel listens on the loopback address.
+            Hashtable properties = new Hashtable();
+            properties["port"] = port;
+            properties["rejectRemoteRequests"] = true;
+            TcpChannel rchannel = new TcpChannel(properties, null, null);
 
             ChannelServices.RegisterChannel(rchannel);
             RemotingServices.Marshal(myRemote, "MyRemote");
@@ -377,12 +382,13 @@ namespace Alririo.Empowering.ePerformance.PriroNor
             }
         }
 
+        private readonly object memOptLock = new object();
         private void memOptProc(int procID)
         {
-            Mutex mMutex = new Mutex(false);
-            mMutex.WaitOne();
-            this.freeMemory(procID);
-            mMutex.ReleaseMutex();
+            lock (memOptLock)
+            {
+                this.freeMemory(procID);
+            }
         }
 
         public void autoMemOptProc()
@@ -477,6 +483,7 @@ namespace Alririo.Empowering.ePerformance.PriroNor
             else if (powerStatus.Equals(PowerBroadcastStatus.ResumeCritical) || powerStatus.Equals(PowerBroadcastStatus.ResumeSuspend))
             {
                 releaseThread(collectMemUsage);
+                releaseThread(autoMemOptThread);
                 collectMemUsage = new Thread(new ThreadStart(collectMemUsageProc));
                 collectMemUsage.Start();
 

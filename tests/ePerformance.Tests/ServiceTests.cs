@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.ServiceProcess;
@@ -95,6 +96,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.InRange(remote.GetAbove80_ratio(), 900f / 1201, 901f / 1201);
             Assert.True(remote.GetAutoMemOptState());
             Assert.False(remote.GetAutoInformState());
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.2", 23223));   // only this machine's loopback is served
             stop();
 
             byte[] saved = File.ReadAllBytes(historyFile);
