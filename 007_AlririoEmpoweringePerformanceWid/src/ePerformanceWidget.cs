@@ -240,7 +240,8 @@ namespace Alririo.Empowering.ePerformance.Widget
         /// <summary>
         /// Hiding returns the panel to its idle look: the introduction shows, the result labels
         /// hide with --- placeholders, and every recorded value goes back to zero, so the next run
-        /// starts from a clean baseline. Showing only asks the base widget to repaint.
+        /// starts from a clean baseline. Showing only asks the base widget to repaint. Either way
+        /// the base handler then raises VisibleChanged.
         /// </summary>
         protected override void OnVisibleChanged(EventArgs e)
         {
@@ -263,6 +264,7 @@ namespace Alririo.Empowering.ePerformance.Widget
             {
                 base.OnPaint();
             }
+            base.OnVisibleChanged(e);
         }
 
         /// <summary>
@@ -479,7 +481,10 @@ namespace Alririo.Empowering.ePerformance.Widget
             {
                 Point current = this.PointToScreen(new Point(e.X, e.Y));
                 if ((current.X == this.previousLocation.X) && (current.Y == this.previousLocation.Y))
+                {
+                    this.dragMutex.ReleaseMutex();
                     return;
+                }
 
                 // Moves the panel by the pointer's screen delta; e.g. previous (500, 300) and
                 // current (510, 295) shift the panel 10 pixels right and 5 up.
