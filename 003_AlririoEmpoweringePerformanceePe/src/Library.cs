@@ -21,8 +21,8 @@ namespace Alririo.Empowering.ePerformance.ePerformanceLibrary
         public const long HKEY_CURRENT_USER = -0x7FFFFFFF;
         public const long HKEY_LOCAL_MACHINE = -0x7FFFFFFE;
         public const long HKEY_USERS = -0x7FFFFFFD;
-        public const long HKEY_CURRENT_CONFIG = -0x80000005;
-        public const long HKEY_DYN_DATA = -0x80000006;
+        public const long HKEY_CURRENT_CONFIG = -0x7FFFFFFB;
+        public const long HKEY_DYN_DATA = -0x7FFFFFFA;
         public const int KEY_QUERY_VALUE = 0x1;
         public const int KEY_SET_VALUE = 0x2;
         public const int KEY_CREATE_SUB_KEY = 0x4;
