@@ -462,7 +462,7 @@ namespace Alririo.Empowering.ePerformance.Models
             cacheHandler(CacheEnumeratorType.TempFiles, true);
             // Observers receive 0 for temporary Internet files; each empty operation reports its
             // own code from 0 to 5.
-            base.Notify(0);
+            base.Notify((int)DiskOptionUpdate.TmpInternetFiles);
         }
 
         /// <summary>
@@ -492,7 +492,7 @@ namespace Alririo.Empowering.ePerformance.Models
         private void emptyTmpSystemFiles()
         {
             emptyDirectory(Path.GetTempPath());
-            base.Notify(1);
+            base.Notify((int)DiskOptionUpdate.TmpSystemFiles);
         }
 
         /// <summary>
@@ -522,7 +522,7 @@ namespace Alririo.Empowering.ePerformance.Models
         private void emptyInternetCookies()
         {
             cacheHandler(CacheEnumeratorType.Cookie, true);
-            base.Notify(2);
+            base.Notify((int)DiskOptionUpdate.InternetCookies);
         }
 
         /// <summary>
@@ -554,7 +554,7 @@ namespace Alririo.Empowering.ePerformance.Models
             // The flags suppress the confirmation dialog, progress window and sound so emptying
             // runs without user interaction on a background thread.
             SHEmptyRecycleBin(UIntPtr.Zero, "", SHERB_NOCONFIRMATION | SHERB_NOPROGRESSUI | SHERB_NOSOUND);
-            base.Notify(3);
+            base.Notify((int)DiskOptionUpdate.RecycleBinFiles);
         }
 
         /// <summary>
@@ -587,7 +587,7 @@ namespace Alririo.Empowering.ePerformance.Models
             // are done.
             emptyUrlHistory();
             emptyTypedUrl();
-            base.Notify(4);
+            base.Notify((int)DiskOptionUpdate.RecentlyAccessedURLs);
         }
         private void emptyUrlHistory()
         {
@@ -690,7 +690,7 @@ namespace Alririo.Empowering.ePerformance.Models
                 // For Windows 2003
                 | emptyValues(ie7PwdRegistryPath))
             {
-                base.Notify(5);
+                base.Notify((int)DiskOptionUpdate.SavedInternetPwds);
             }
         }
         #endregion

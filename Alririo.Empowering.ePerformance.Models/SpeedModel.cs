@@ -84,8 +84,7 @@ namespace Alririo.Empowering.ePerformance.Models
 					 RegControl.RegSetValue("HKLM\\SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Memory Management\\PrefetchParameters\\EnablePrefetcher",3);
 					 RegControl.RegSetValue("HKLM\\SYSTEM\\CurrentControlSet\\Control\\Session Manager\\AutoChkTimeOut",10);
 				}
-				// Sends the literal 0, which equals SpeedOptionUpdate.TurboStartup.
-				Notify(0);
+				Notify((int)SpeedOptionUpdate.TurboStartup);
 			}
 		}
 

@@ -645,23 +645,23 @@ namespace Alririo.Empowering.ePerformance.PriroNor
                         ((IDisposable)fs).Dispose();
                     }
                     break;
-                case 230:
+                case (int)PipeCommand.START:
                     autoMemOptState = true;
                     RegControl.RegSetValue(autoMemOptStateRegistry, 1);
                     releaseThread(autoMemOptThread);
                     autoMemOptThread = new Thread(new ThreadStart(autoMemOptProc));
                     autoMemOptThread.Start();
                     break;
-                case 231:
+                case (int)PipeCommand.STOP:
                     autoMemOptState = false;
                     RegControl.RegSetValue(autoMemOptStateRegistry, 0);
                     releaseThread(autoMemOptThread);
                     break;
-                case 235:
+                case (int)PipeCommand.AUTOINFOMSTART:
                     autoInformState = true;
                     RegControl.RegSetValue(autoInformStateRegistry, 1);
                     break;
-                case 236:
+                case (int)PipeCommand.AUTOINFOMSTOP:
                     autoInformState = false;
                     RegControl.RegSetValue(autoInformStateRegistry, 0);
                     break;

@@ -114,14 +114,14 @@ namespace Alririo.Empowering.ePerformance.Presenters
             recentlyAccessedURLsNumber = disk.RecentlyAccessedURLsNumber;
             savedInternetPwdsNumber = disk.SavedInternetPwdsNumber;
             
-            // The index passed here selects the figure in Updater.UpdaterProc and must stay within
-            // 0 to 5, the size of t.
-            t[0] = new Updater(this, 0);
-            t[1] = new Updater(this, 1);
-            t[2] = new Updater(this, 2);
-            t[3] = new Updater(this, 3);
-            t[4] = new Updater(this, 4);
-            t[5] = new Updater(this, 5);
+            // The code passed here selects the figure in Updater.UpdaterProc; t holds one Updater
+            // for each of the six figures.
+            t[0] = new Updater(this, (int)DiskOptionUpdate.TmpInternetFiles);
+            t[1] = new Updater(this, (int)DiskOptionUpdate.TmpSystemFiles);
+            t[2] = new Updater(this, (int)DiskOptionUpdate.InternetCookies);
+            t[3] = new Updater(this, (int)DiskOptionUpdate.RecycleBinFiles);
+            t[4] = new Updater(this, (int)DiskOptionUpdate.RecentlyAccessedURLs);
+            t[5] = new Updater(this, (int)DiskOptionUpdate.SavedInternetPwds);
         }
 
         /// <summary>
@@ -203,32 +203,32 @@ namespace Alririo.Empowering.ePerformance.Presenters
         public void ViewWantUpdate()
         {
             tmpInternetFilesSize = disk.TmpInternetFilesSize;
-            Updater updater0 = new Updater(this, 0);
+            Updater updater0 = new Updater(this, (int)DiskOptionUpdate.TmpInternetFiles);
             Thread updaterThread0 = new Thread(new ThreadStart(updater0.UpdaterProc));
             updaterThread0.Start();
 
             tmpSystemFilesSize = disk.TmpSystemFilesSize;
-            Updater updater1 = new Updater(this, 1);
+            Updater updater1 = new Updater(this, (int)DiskOptionUpdate.TmpSystemFiles);
             Thread updaterThread1 = new Thread(new ThreadStart(updater1.UpdaterProc));
             updaterThread1.Start();
 
             internetCookiesNumber = disk.InternetCookiesNumber;
-            Updater updater2 = new Updater(this, 2);
+            Updater updater2 = new Updater(this, (int)DiskOptionUpdate.InternetCookies);
             Thread updaterThread2 = new Thread(new ThreadStart(updater2.UpdaterProc));
             updaterThread2.Start();
 
             recycleBinSize = disk.RecycleBinSize;
-            Updater updater3 = new Updater(this, 3);
+            Updater updater3 = new Updater(this, (int)DiskOptionUpdate.RecycleBinFiles);
             Thread updaterThread3 = new Thread(new ThreadStart(updater3.UpdaterProc));
             updaterThread3.Start();
 
             recentlyAccessedURLsNumber = disk.RecentlyAccessedURLsNumber;
-            Updater updater4 = new Updater(this, 4);
+            Updater updater4 = new Updater(this, (int)DiskOptionUpdate.RecentlyAccessedURLs);
             Thread updaterThread4 = new Thread(new ThreadStart(updater4.UpdaterProc));
             updaterThread4.Start();
 
             savedInternetPwdsNumber = disk.SavedInternetPwdsNumber;
-            Updater updater5 = new Updater(this, 5);
+            Updater updater5 = new Updater(this, (int)DiskOptionUpdate.SavedInternetPwds);
             Thread updaterThread5 = new Thread(new ThreadStart(updater5.UpdaterProc));
             updaterThread5.Start();
         }
@@ -241,22 +241,22 @@ namespace Alririo.Empowering.ePerformance.Presenters
         {
             switch (type)
             {
-                case 0:
+                case (int)DiskOptionUpdate.TmpInternetFiles:
                     tmpInternetFilesSize = disk.TmpInternetFilesSize;
                     break;
-                case 1:
+                case (int)DiskOptionUpdate.TmpSystemFiles:
                     tmpSystemFilesSize = disk.TmpSystemFilesSize;
                     break;
-                case 2:
+                case (int)DiskOptionUpdate.InternetCookies:
                     internetCookiesNumber = disk.InternetCookiesNumber;
                     break;
-                case 3:
+                case (int)DiskOptionUpdate.RecycleBinFiles:
                     recycleBinSize = disk.RecycleBinSize;
                     break;
-                case 4:
+                case (int)DiskOptionUpdate.RecentlyAccessedURLs:
                     recentlyAccessedURLsNumber = disk.RecentlyAccessedURLsNumber;
                     break;
-                case 5:
+                case (int)DiskOptionUpdate.SavedInternetPwds:
                     savedInternetPwdsNumber = disk.SavedInternetPwdsNumber;
                     break;
             }
@@ -320,7 +320,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
             IDiskView view;
             switch (type)
             {
-                case 0:
+                case (int)DiskOptionUpdate.TmpInternetFiles:
                     val = disk.tmpInternetFilesSize;
                     // Views is a copy, so an attach or detach on another thread does not disturb it.
                     foreach (object o in disk.Views)
@@ -331,7 +331,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
                             view.SetTmpInternetFilesSize(val);
                     }
                     break;
-                case 1:
+                case (int)DiskOptionUpdate.TmpSystemFiles:
                     val = disk.tmpSystemFilesSize;
                     foreach (object o in disk.Views)
                     {
@@ -340,7 +340,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
                             view.SetTmpSystemFilesSize(val);
                     }
                     break;
-                case 2:
+                case (int)DiskOptionUpdate.InternetCookies:
                     val = disk.internetCookiesNumber;
                     foreach (object o in disk.Views)
                     {
@@ -349,7 +349,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
                             view.SetInternetCookiesNumber(val);
                     }
                     break;
-                case 3:
+                case (int)DiskOptionUpdate.RecycleBinFiles:
                     val = disk.recycleBinSize;
                     foreach (object o in disk.Views)
                     {
@@ -358,7 +358,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
                             view.SetRecycleBinSize(val);
                     }
                     break;
-                case 4:
+                case (int)DiskOptionUpdate.RecentlyAccessedURLs:
                     val = disk.recentlyAccessedURLsNumber;
                     foreach (object o in disk.Views)
                     {
@@ -367,7 +367,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
                             view.SetRecentlyAccessedURLsNumber(val);
                     }
                     break;
-                case 5:
+                case (int)DiskOptionUpdate.SavedInternetPwds:
                     val = disk.savedInternetPwdsNumber;
                     foreach (object o in disk.Views)
                     {

@@ -102,13 +102,13 @@ namespace Alririo.Empowering.ePerformance.Presenters
         }
 
         /// <summary>
-        /// Only type 0 makes the views reload; every other type is ignored.
+        /// Only MemoryUsageChange makes the views reload; every other type is ignored.
         /// </summary>
         public void Update(int type)
         {
             switch (type)
             {
-                case 0: loadView(); break;
+                case (int)MemoryOptionUpdate.MemoryUsageChange: loadView(); break;
                 default: break;
             }
         }

@@ -98,7 +98,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
         {
             switch (type)
             {
-                case 0:
+                case (int)SpeedOptionUpdate.TurboStartup:
                     // Compared against the cache so views hear only real changes, not repeated
                     // notices.
                     if (turboStartup != speed.TurboStartupEnabled)
@@ -110,7 +110,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
                         }
                     }
                     break;
-                case 1:
+                case (int)SpeedOptionUpdate.TurboShutdown:
                     if (turboShutdown != speed.TurboShutdownEnabled)
                     {
                         turboShutdown = speed.TurboShutdownEnabled;
@@ -120,7 +120,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
                         }
                     }
                     break;
-                case 2:
+                case (int)SpeedOptionUpdate.PerfEnhance:
                     if (perfEnhance != speed.PerformanceEnhanceEnabled)
                     {
                         perfEnhance = speed.PerformanceEnhanceEnabled;
@@ -130,7 +130,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
                         }
                     }
                     break;
-                case 3:
+                case (int)SpeedOptionUpdate.DiskDefrag:
                     if (diskDefrag != speed.DiskDefragEnabled)
                     {
                         diskDefrag = speed.DiskDefragEnabled;
@@ -140,7 +140,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
                         }
                     }
                     break;
-                case 4:
+                case (int)SpeedOptionUpdate.NetworkBooster:
                     if (networkBooster != speed.NetworkBoosterEnabled)
                     {
                         networkBooster = speed.NetworkBoosterEnabled;
