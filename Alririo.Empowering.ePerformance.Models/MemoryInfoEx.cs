@@ -56,8 +56,7 @@ namespace Alririo.Empowering.ePerformance.Models
             // Marshal.SizeOf gives the unmanaged size of the struct, which is 64 bytes with this
             // layout.
             lpBuffer.dwLength = Marshal.SizeOf(lpBuffer);
-            bool toReturn = GlobalMemoryStatusEx(ref lpBuffer);
-            return toReturn;
+            return GlobalMemoryStatusEx(ref lpBuffer);
         }
 
 

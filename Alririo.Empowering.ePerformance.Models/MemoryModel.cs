@@ -85,8 +85,7 @@ namespace Alririo.Empowering.ePerformance.Models
                 // structure.
                 procEntry.dwSize = (UInt32)Marshal.SizeOf(typeof(PROCESSENTRY32));
                 
-                int retval = Process32First(handle, ref procEntry);
-                if (retval == 0)
+                if (Process32First(handle, ref procEntry) == 0)
                 {
                     throw new Exception();
                 }

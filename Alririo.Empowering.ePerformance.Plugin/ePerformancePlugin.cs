@@ -149,8 +149,7 @@ namespace Alririo.Empowering.ePerformance.Plugin
                     // Gives "Name,Major.Minor.Build", with a comma and no space after the app name
                     // and the revision part of the assembly version left out; the string is built
                     // once and cached in str.
-                    string s = string.Format("{0},{1}.{2}.{3}", AppName, version.Major, version.Minor, version.Build);
-                    str.Add(s);
+                    str.Add(string.Format("{0},{1}.{2}.{3}", AppName, version.Major, version.Minor, version.Build));
                 }
                 return str;
             }

@@ -133,12 +133,12 @@ namespace Alririo.Empowering.ePerformance.Widget
             this.buttonClose.Location = new System.Drawing.Point(370, 34);
             //record all controls' instances in common mouse events handler, avoid missing any children
             //controls such as labelReleasedMem, releasedMemSize, APIcon; label is not childofbasewidget, so add it for drap function
-            this.lstOtherObject.Add((Control)BG);
-            this.lstOtherObject.Add((Control)label);
-            this.lstOtherObject.Add((Control)labelReleasedMem);
-            this.lstOtherObject.Add((Control)releasedMemSize);
-            this.lstOtherObject.Add((Control)labelReleasedDisk);
-            this.lstOtherObject.Add((Control)releasedDiskSize);
+            this.lstOtherObject.Add(BG);
+            this.lstOtherObject.Add(label);
+            this.lstOtherObject.Add(labelReleasedMem);
+            this.lstOtherObject.Add(releasedMemSize);
+            this.lstOtherObject.Add(labelReleasedDisk);
+            this.lstOtherObject.Add(releasedDiskSize);
         }
 
         /// <summary>
@@ -149,10 +149,10 @@ namespace Alririo.Empowering.ePerformance.Widget
         {
             if (disposing) {
                 if (null != this.Memory) {
-                    this.Memory.DetachView((IMemoryView)this);
+                    this.Memory.DetachView(this);
                 }
                 if (null != this.Disk) {
-                    this.Disk.DetachView((IDiskView)this);
+                    this.Disk.DetachView(this);
                 }
                 if (null != components) {
                     components.Dispose();
@@ -218,7 +218,7 @@ namespace Alririo.Empowering.ePerformance.Widget
             // 
             this.optBtn.BackColor = System.Drawing.Color.Transparent;
             this.optBtn.Font = new System.Drawing.Font("Arial", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Pixel);
-            this.optBtn.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.optBtn.ForeColor = System.Drawing.Color.FromArgb(255, 255, 255);
             this.optBtn.Location = new System.Drawing.Point(97, 73);
             this.optBtn.Name = "optBtn";
             this.optBtn.Size = new System.Drawing.Size(172, 24);
@@ -283,9 +283,9 @@ namespace Alririo.Empowering.ePerformance.Widget
             // An area counts only if its flag is set in ExpressDiskSetting; e.g. a setting with
             // TmpInternetFiles and RecycleBin but not TmpSystemFiles records two sizes and leaves
             // previousTmpSystemFiles at 0.
-            this.previousTmpInternetFiles = ((int)this.disk.ExpressDiskSetting & (int)ExpressDiskSetting.TmpInternetFiles) == (int)ExpressDiskSetting.TmpInternetFiles ? this.disk.TmpInternetFilesSize : 0;
-            this.previousTmpSystemFiles = ((int)this.disk.ExpressDiskSetting & (int)ExpressDiskSetting.TmpSystemFiles) == (int)ExpressDiskSetting.TmpSystemFiles ? this.disk.TmpSystemFilesSize : 0;
-            this.previousRecycleBin = ((int)this.disk.ExpressDiskSetting & (int)ExpressDiskSetting.RecycleBin) == (int)ExpressDiskSetting.RecycleBin ? this.disk.RecycleBinSize : 0;
+            this.previousTmpInternetFiles = (this.disk.ExpressDiskSetting & ExpressDiskSetting.TmpInternetFiles) == ExpressDiskSetting.TmpInternetFiles ? this.disk.TmpInternetFilesSize : 0;
+            this.previousTmpSystemFiles = (this.disk.ExpressDiskSetting & ExpressDiskSetting.TmpSystemFiles) == ExpressDiskSetting.TmpSystemFiles ? this.disk.TmpSystemFilesSize : 0;
+            this.previousRecycleBin = (this.disk.ExpressDiskSetting & ExpressDiskSetting.RecycleBin) == ExpressDiskSetting.RecycleBin ? this.disk.RecycleBinSize : 0;
             this.currentFreedDiskSpace = 0;
 
             // reset drawing control
@@ -385,7 +385,7 @@ namespace Alririo.Empowering.ePerformance.Widget
                 memory = value;
                 if (null != memory)
                 {
-                    memory.AttachView((IMemoryView)this);
+                    memory.AttachView(this);
                 }
             }
         }
@@ -422,7 +422,7 @@ namespace Alririo.Empowering.ePerformance.Widget
                 disk = value;
                 if (null != disk)
                 {
-                    disk.AttachView((IDiskView)this);
+                    disk.AttachView(this);
                 }
             }
         }
@@ -458,7 +458,7 @@ namespace Alririo.Empowering.ePerformance.Widget
             IntPtr hwnd = FindWindow(null, "Alririo Empowering Technology");
             if (hwnd != IntPtr.Zero)
             {
-                PostMessage(hwnd, (int)WM_ETFLAUNCH, 5000, 0);
+                PostMessage(hwnd, WM_ETFLAUNCH, 5000, 0);
             }
             cleanUpDrag();
         }

@@ -202,7 +202,7 @@ namespace Alririo.Empowering.ePerformance.ePerformanceLibrary
                     switch(type)
                     {
                         case REG_SZ: 
-                        string tmp = Marshal.PtrToStringAnsi(valueptr).ToString();
+                        string tmp = Marshal.PtrToStringAnsi(valueptr);
                         // The ANSI size counts the trailing terminator, so one byte is dropped and
                         // the string is cut to that length in case the data lacks a terminator,
                         // e.g. size 6 for "hello" trims to 5 characters.

@@ -134,16 +134,14 @@ namespace Alririo.Empowering.ePerformance.PriroNor
                 PROCESSENTRY32 ppe = new PROCESSENTRY32();
                 ppe.dwSize = (uint)Marshal.SizeOf(typeof(PROCESSENTRY32));
 
-                int tmp = Process32First(hSnapshot, ref ppe);
-
-                if (tmp == 0)
+                if (Process32First(hSnapshot, ref ppe) == 0)
                     throw new Exception();
 
                 IntPtr h;
 
                 if (pid != -1)
                 {
-                    if ((h = OpenProcess(0x001F0FFF, false, (uint)(pid))) != IntPtr.Zero)
+                    if ((h = OpenProcess(0x001F0FFF, false, (uint)pid)) != IntPtr.Zero)
                     {
                         SetProcessWorkingSetSize(h, -1, -1);
                         CloseHandle(h);
@@ -426,24 +424,23 @@ namespace Alririo.Empowering.ePerformance.PriroNor
                 {
                     Byte[] byt = new Byte[4];
 
-                    Stream fsr = (Stream)fs;
-                    fsr.Position = 0;
-                    fsr.Read(byt, 0, 4);
-                    memUsageIndex = (int)(byt[0] | (byt[1] << 8) | (byt[2] << 16) | (byt[3] << 24));
+                    fs.Position = 0;
+                    fs.Read(byt, 0, 4);
+                    memUsageIndex = byt[0] | (byt[1] << 8) | (byt[2] << 16) | (byt[3] << 24);
 
-                    fsr.Read(byt, 0, 4);
-                    memUsageLength = (int)(byt[0] | (byt[1] << 8) | (byt[2] << 16) | (byt[3] << 24));
+                    fs.Read(byt, 0, 4);
+                    memUsageLength = byt[0] | (byt[1] << 8) | (byt[2] << 16) | (byt[3] << 24);
 
                     if ((memUsageIndex < maxMemUsageLength) && (memUsageLength <= maxMemUsageLength))
                     {
-                        fsr.Read(memUsage, 0, memUsageLength);
+                        fs.Read(memUsage, 0, memUsageLength);
                     }
                     else
                     {
                         memUsageIndex = memUsageLength = 0;
                     }
-                    fsr.Close();
-                    ((IDisposable)fs).Dispose();
+                    fs.Close();
+                    fs.Dispose();
                 }
                 else
                 {
@@ -508,24 +505,23 @@ namespace Alririo.Empowering.ePerformance.PriroNor
             FileStream fs = new FileStream(this.ServiceDataBackupPath, FileMode.Create, FileAccess.Write);
             if (fs != null)
             {
-                Stream fsw = (Stream)fs;
                 Byte[] byt = new Byte[4];
 
                 byt[0] = (byte)memUsageIndex;
                 byt[1] = (byte)(memUsageIndex >> 8);
                 byt[2] = (byte)(memUsageIndex >> 16);
                 byt[3] = (byte)(memUsageIndex >> 24);
-                fsw.Write(byt, 0, 4);
+                fs.Write(byt, 0, 4);
 
                 byt[0] = (byte)memUsageLength;
                 byt[1] = (byte)(memUsageLength >> 8);
                 byt[2] = (byte)(memUsageLength >> 16);
                 byt[3] = (byte)(memUsageLength >> 24);
-                fsw.Write(byt, 0, 4);
+                fs.Write(byt, 0, 4);
 
-                fsw.Write(memUsage, 0, memUsageLength);
-                fsw.Close();
-                ((IDisposable)fs).Dispose();
+                fs.Write(memUsage, 0, memUsageLength);
+                fs.Close();
+                fs.Dispose();
             }
         }
 
@@ -595,8 +591,8 @@ namespace Alririo.Empowering.ePerformance.PriroNor
                     k = 0;
                     if (memUsageLength < threshold)
                     {
-                        tmpAbove60Ratio = (float)-1;
-                        tmpAbove80Ratio = (float)-1;
+                        tmpAbove60Ratio = -1;
+                        tmpAbove80Ratio = -1;
                     }
                     else
                     {
@@ -642,7 +638,7 @@ namespace Alririo.Empowering.ePerformance.PriroNor
 
                         sw.Flush();
                         sw.Close();
-                        ((IDisposable)fs).Dispose();
+                        fs.Dispose();
                     }
                     break;
                 case (int)PipeCommand.START:

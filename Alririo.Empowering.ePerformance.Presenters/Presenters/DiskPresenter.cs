@@ -29,7 +29,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
     /// </summary>
     public class DiskPresenter : IObserver
     {
-        public Alririo.Empowering.ePerformance.Models.DiskModel Disk
+        public DiskModel Disk
         {
             get { return disk; }
         }
@@ -37,13 +37,13 @@ namespace Alririo.Empowering.ePerformance.Presenters
         /// <summary>
         /// A copy of the attached views, so the updater threads can walk it while views attach.
         /// </summary>
-        public System.Collections.ArrayList Views
+        public ArrayList Views
         {
-            get { lock (views) { return (System.Collections.ArrayList)views.Clone(); } }
+            get { lock (views) { return (ArrayList)views.Clone(); } }
         }
 
-        private Alririo.Empowering.ePerformance.Models.DiskModel disk = null;
-        private System.Collections.ArrayList views = new System.Collections.ArrayList();
+        private DiskModel disk = null;
+        private ArrayList views = new ArrayList();
 
         /// <summary>
         /// Starts at 0 (no flags) and stays so until the ExpressDiskSetting getter is read, so
@@ -178,7 +178,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
         /// A null view is ignored. The new view gets current figures through a separate thread, so
         /// they arrive after this method returns.
         /// </summary>
-        public void AttachView(Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView v)
+        public void AttachView(IDiskView v)
         {
             if (v != null)
             {
@@ -190,7 +190,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
             }
         }
 
-        public void DetachView(Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView v)
+        public void DetachView(IDiskView v)
         {
             if (v != null)
                 lock (views) { views.Remove(v); }
@@ -317,15 +317,13 @@ namespace Alririo.Empowering.ePerformance.Presenters
         public void UpdaterProc()
         {
             long val;
-            IDiskView view;
             switch (type)
             {
                 case (int)DiskOptionUpdate.TmpInternetFiles:
                     val = disk.tmpInternetFilesSize;
                     // Views is a copy, so an attach or detach on another thread does not disturb it.
-                    foreach (object o in disk.Views)
+                    foreach (IDiskView view in disk.Views)
                     {
-                        view = (Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView)o;
                         // Null entries are skipped, though AttachView never adds one.
                         if (view != null)
                             view.SetTmpInternetFilesSize(val);
@@ -333,45 +331,40 @@ namespace Alririo.Empowering.ePerformance.Presenters
                     break;
                 case (int)DiskOptionUpdate.TmpSystemFiles:
                     val = disk.tmpSystemFilesSize;
-                    foreach (object o in disk.Views)
+                    foreach (IDiskView view in disk.Views)
                     {
-                        view = (Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView)o;
                         if (view != null)
                             view.SetTmpSystemFilesSize(val);
                     }
                     break;
                 case (int)DiskOptionUpdate.InternetCookies:
                     val = disk.internetCookiesNumber;
-                    foreach (object o in disk.Views)
+                    foreach (IDiskView view in disk.Views)
                     {
-                        view = (Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView)o;
                         if (view != null)
                             view.SetInternetCookiesNumber(val);
                     }
                     break;
                 case (int)DiskOptionUpdate.RecycleBinFiles:
                     val = disk.recycleBinSize;
-                    foreach (object o in disk.Views)
+                    foreach (IDiskView view in disk.Views)
                     {
-                        view = (Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView)o;
                         if (view != null)
                             view.SetRecycleBinSize(val);
                     }
                     break;
                 case (int)DiskOptionUpdate.RecentlyAccessedURLs:
                     val = disk.recentlyAccessedURLsNumber;
-                    foreach (object o in disk.Views)
+                    foreach (IDiskView view in disk.Views)
                     {
-                        view = (Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView)o;
                         if (view != null)
                             view.SetRecentlyAccessedURLsNumber(val);
                     }
                     break;
                 case (int)DiskOptionUpdate.SavedInternetPwds:
                     val = disk.savedInternetPwdsNumber;
-                    foreach (object o in disk.Views)
+                    foreach (IDiskView view in disk.Views)
                     {
-                        view = (Alririo.Empowering.ePerformance.PresenterInterfaces.IDiskView)o;
                         if (view != null)
                             view.SetSavedInternetPwdsNumber(val);
                     }

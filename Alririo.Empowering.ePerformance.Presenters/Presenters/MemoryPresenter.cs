@@ -53,7 +53,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
             set { memory.AutoInformEnabled = value; }
         }
 
-        private Alririo.Empowering.ePerformance.Models.MemoryModel memory = null;
+        private MemoryModel memory = null;
         private ArrayList views = new ArrayList();
 
         public MemoryPresenter()
@@ -64,9 +64,8 @@ namespace Alririo.Empowering.ePerformance.Presenters
 
         private void loadView()
         {
-            foreach (object o in views)
+            foreach (IMemoryView view in views)
             {
-                IMemoryView view = (IMemoryView)o;
                 view.SetAvailMemory(AvailPhysicalMemory);
                 view.SetAvailMemoryPercentage(AvailPhysicalMemoryPercentage);
                 view.SetUsedMemory(UsedPhysicalMemory);

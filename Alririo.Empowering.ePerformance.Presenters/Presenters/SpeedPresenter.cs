@@ -58,7 +58,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
         /// </summary>
         public SpeedPresenter()
 		{
-            speed = new Alririo.Empowering.ePerformance.Models.SpeedModel();
+            speed = new SpeedModel();
             speed.Attach(this);
 
             turboStartup = speed.TurboStartupEnabled;
@@ -104,9 +104,9 @@ namespace Alririo.Empowering.ePerformance.Presenters
                     if (turboStartup != speed.TurboStartupEnabled)
                     {
                         turboStartup = speed.TurboStartupEnabled;
-                        foreach (object o in views)
+                        foreach (ISpeedView view in views)
                         {
-                            ((ISpeedView)o).SetTurboStartupState(speed.TurboStartupEnabled);
+                            view.SetTurboStartupState(speed.TurboStartupEnabled);
                         }
                     }
                     break;
@@ -114,9 +114,9 @@ namespace Alririo.Empowering.ePerformance.Presenters
                     if (turboShutdown != speed.TurboShutdownEnabled)
                     {
                         turboShutdown = speed.TurboShutdownEnabled;
-                        foreach (object o in views)
+                        foreach (ISpeedView view in views)
                         {
-                            ((ISpeedView)o).SetTurboShutdownState(speed.TurboShutdownEnabled);
+                            view.SetTurboShutdownState(speed.TurboShutdownEnabled);
                         }
                     }
                     break;
@@ -124,9 +124,9 @@ namespace Alririo.Empowering.ePerformance.Presenters
                     if (perfEnhance != speed.PerformanceEnhanceEnabled)
                     {
                         perfEnhance = speed.PerformanceEnhanceEnabled;
-                        foreach (object o in views)
+                        foreach (ISpeedView view in views)
                         {
-                            ((ISpeedView)o).SetPerformanceEnhanceState(speed.PerformanceEnhanceEnabled);
+                            view.SetPerformanceEnhanceState(speed.PerformanceEnhanceEnabled);
                         }
                     }
                     break;
@@ -134,9 +134,9 @@ namespace Alririo.Empowering.ePerformance.Presenters
                     if (diskDefrag != speed.DiskDefragEnabled)
                     {
                         diskDefrag = speed.DiskDefragEnabled;
-                        foreach (object o in views)
+                        foreach (ISpeedView view in views)
                         {
-                            ((ISpeedView)o).SetDiskDefragState(speed.DiskDefragEnabled);
+                            view.SetDiskDefragState(speed.DiskDefragEnabled);
                         }
                     }
                     break;
@@ -144,9 +144,9 @@ namespace Alririo.Empowering.ePerformance.Presenters
                     if (networkBooster != speed.NetworkBoosterEnabled)
                     {
                         networkBooster = speed.NetworkBoosterEnabled;
-                        foreach (object o in views)
+                        foreach (ISpeedView view in views)
                         {
-                            ((ISpeedView)o).SetNetworkBoosterState(speed.NetworkBoosterEnabled);
+                            view.SetNetworkBoosterState(speed.NetworkBoosterEnabled);
                         }
                     }
                     break;
