@@ -318,7 +318,7 @@ namespace Alririo.Empowering.ePerformance.PriroNor
 
         private void popupMsg()
         {
-            Application.Run(new Form1());
+            Application.Run(new MemoryUpgradeForm());
         }
 
         private bool getConfig(string path)

@@ -7,12 +7,12 @@ namespace Alririo.Empowering.ePerformance.PopupWindow
     /// <summary>
     /// Shown by the memory-check service when memory use has long been high.
     /// </summary>
-    public class Form1 : Form
+    public class MemoryUpgradeForm : Form
     {
         private Label message;
         private Button okButton;
 
-        public Form1()
+        public MemoryUpgradeForm()
         {
             this.message = new Label();
             this.okButton = new Button();
