@@ -78,7 +78,7 @@ namespace Alririo.Empowering.ePerformance.Models
         private SHQUERYBININFO64 rb64;
         private Thread emptyTmpInternetFilesThread = null;
         private Thread emptyTmpSystemFilesThread = null;
-        private Thread emptyInterntCookiesThread = null;
+        private Thread emptyInternetCookiesThread = null;
         private Thread emptyRecycleBinThread = null;
         private Thread emptyRecentlyAccessedURLsThread = null;
         private readonly string typedUrlPath = @"HKCU\SOFTWARE\Microsoft\Internet Explorer\TypedURLs\url";
@@ -116,16 +116,16 @@ namespace Alririo.Empowering.ePerformance.Models
             }
             // Starting buffer size in bytes; the WinInet calls report a larger required size
             // through the ref argument when one entry does not fit.
-            int fciebs = 4096;
-            int firstCacheEntryInfoBufferSize = fciebs;
-            IntPtr firstCacheEntryInfo = Marshal.AllocHGlobal(fciebs);
+            int bufferSize = 4096;
+            int firstCacheEntryInfoBufferSize = bufferSize;
+            IntPtr firstCacheEntryInfo = Marshal.AllocHGlobal(bufferSize);
 
             // PInvoke the first entry
-            IntPtr pcei = FindFirstUrlCacheEntry(urlSearchPattern, firstCacheEntryInfo,
+            IntPtr enumHandle = FindFirstUrlCacheEntry(urlSearchPattern, firstCacheEntryInfo,
                 ref firstCacheEntryInfoBufferSize);
             // A zero handle means the first call failed; only the insufficient-buffer case falls
             // through to the retry below, every other error frees the buffer and returns.
-            if (pcei == IntPtr.Zero)
+            if (enumHandle == IntPtr.Zero)
             {
                 switch (Marshal.GetLastWin32Error())
                 {
@@ -151,11 +151,11 @@ namespace Alririo.Empowering.ePerformance.Models
             }
 
             // This code executes when we are trying a large buffer size.
-            if (firstCacheEntryInfoBufferSize > fciebs)
+            if (firstCacheEntryInfoBufferSize > bufferSize)
             {
-                fciebs = firstCacheEntryInfoBufferSize;
-                firstCacheEntryInfo = Marshal.ReAllocHGlobal(firstCacheEntryInfo, (IntPtr)fciebs);
-                pcei = FindFirstUrlCacheEntry(urlSearchPattern, firstCacheEntryInfo,
+                bufferSize = firstCacheEntryInfoBufferSize;
+                firstCacheEntryInfo = Marshal.ReAllocHGlobal(firstCacheEntryInfo, (IntPtr)bufferSize);
+                enumHandle = FindFirstUrlCacheEntry(urlSearchPattern, firstCacheEntryInfo,
                     ref firstCacheEntryInfoBufferSize);
             }
 
@@ -215,7 +215,7 @@ namespace Alririo.Empowering.ePerformance.Models
                             // This call reuses the enumeration buffer, so itemInfo, which was
                             // copied out as a struct before the call, is what supplies the URL
                             // afterwards. The size passed is the whole buffer's.
-                            firstCacheEntryInfoBufferSize = fciebs;
+                            firstCacheEntryInfoBufferSize = bufferSize;
                             if (GetUrlCacheEntryInfo(Marshal.PtrToStringAuto(itemInfo.lpszSourceUrlName),
                                 firstCacheEntryInfo, ref firstCacheEntryInfoBufferSize))
                             {
@@ -229,9 +229,9 @@ namespace Alririo.Empowering.ePerformance.Models
                 }
 
                 // Now we call FindNextUrlCacheEntry()
-                nextCacheEntryInfoBufferSize = fciebs;
+                nextCacheEntryInfoBufferSize = bufferSize;
                 //PInvoke
-                if (!FindNextUrlCacheEntry(pcei, firstCacheEntryInfo, ref nextCacheEntryInfoBufferSize))
+                if (!FindNextUrlCacheEntry(enumHandle, firstCacheEntryInfo, ref nextCacheEntryInfoBufferSize))
                 {
                     //Oops
                     if (Marshal.GetLastWin32Error() == ERROR_NO_MORE_ITEMS)
@@ -242,12 +242,12 @@ namespace Alririo.Empowering.ePerformance.Models
                     else
                     {
                         //More data present...use a buffer that is large enough
-                        fciebs = nextCacheEntryInfoBufferSize;
+                        bufferSize = nextCacheEntryInfoBufferSize;
                         // ReAllocHGlobal may move the block, so the returned pointer replaces the
                         // old one before the retry.
-                        firstCacheEntryInfo = Marshal.ReAllocHGlobal(firstCacheEntryInfo, (IntPtr)fciebs);
+                        firstCacheEntryInfo = Marshal.ReAllocHGlobal(firstCacheEntryInfo, (IntPtr)bufferSize);
                         //Try again; an entry that still cannot be read ends the enumeration.
-                        if (!FindNextUrlCacheEntry(pcei, firstCacheEntryInfo, ref nextCacheEntryInfoBufferSize))
+                        if (!FindNextUrlCacheEntry(enumHandle, firstCacheEntryInfo, ref nextCacheEntryInfoBufferSize))
                             break;
                     }
                 }
@@ -255,7 +255,7 @@ namespace Alririo.Empowering.ePerformance.Models
 
             // The enumeration handle and the unmanaged buffer are released only on this path and
             // on the early returns above.
-            FindCloseUrlCache(pcei);
+            FindCloseUrlCache(enumHandle);
             //Release memory from process heap
             Marshal.FreeHGlobal(firstCacheEntryInfo);
             if (action)
@@ -503,15 +503,15 @@ namespace Alririo.Empowering.ePerformance.Models
         {
             if (thread)
             {
-                if (emptyInterntCookiesThread == null)
+                if (emptyInternetCookiesThread == null)
                 {
-                    emptyInterntCookiesThread = new Thread(new ThreadStart(emptyInternetCookies));
-                    emptyInterntCookiesThread.Start();
+                    emptyInternetCookiesThread = new Thread(new ThreadStart(emptyInternetCookies));
+                    emptyInternetCookiesThread.Start();
                 }
-                else if ((emptyInterntCookiesThread.ThreadState & ThreadState.Stopped) == ThreadState.Stopped)
+                else if ((emptyInternetCookiesThread.ThreadState & ThreadState.Stopped) == ThreadState.Stopped)
                 {
-                    emptyInterntCookiesThread = new Thread(new ThreadStart(emptyInternetCookies));
-                    emptyInterntCookiesThread.Start();
+                    emptyInternetCookiesThread = new Thread(new ThreadStart(emptyInternetCookies));
+                    emptyInternetCookiesThread.Start();
                 }
             }
             else

@@ -256,11 +256,11 @@ namespace Alririo.Empowering.ePerformance.Models
                     ServiceController autoInformController = new ServiceController(serviceName);
                     if (value)
                     {
-                        autoInformController.ExecuteCommand((int)PipeCommand.AUTOINFOMSTART);
+                        autoInformController.ExecuteCommand((int)PipeCommand.AUTOINFORMSTART);
                     }
                     else
                     {
-                        autoInformController.ExecuteCommand((int)PipeCommand.AUTOINFOMSTOP);
+                        autoInformController.ExecuteCommand((int)PipeCommand.AUTOINFORMSTOP);
                     }
                     autoInformController.Close();
                 }
@@ -271,7 +271,7 @@ namespace Alririo.Empowering.ePerformance.Models
         /// With thread true, the method returns at once and observers are notified later from the
         /// worker thread.
         /// </summary>
-        public void FreePhysicallMemory(bool thread)
+        public void FreePhysicalMemory(bool thread)
         {
             if (thread)
             {

@@ -18,7 +18,7 @@ namespace Alririo.Empowering.ePerformance.PriroNor
     {
         START = 230,
         STOP = 231,
-        AUTOINFOMSTART = 235,
-        AUTOINFOMSTOP = 236
+        AUTOINFORMSTART = 235,
+        AUTOINFORMSTOP = 236
     }
 }

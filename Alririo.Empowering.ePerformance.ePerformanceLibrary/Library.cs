@@ -83,7 +83,7 @@ namespace Alririo.Empowering.ePerformance.ePerformanceLibrary
         /// <summary>
         /// Cache flags guarded by isAdminMutex; read and written only inside isAdmin.
         /// </summary>
-        static private bool isAdminReaded = false;
+        static private bool isAdminRead = false;
         static private bool previousResult = false;
         static private Mutex isAdminMutex = new Mutex();
 
@@ -302,10 +302,10 @@ namespace Alririo.Empowering.ePerformance.ePerformanceLibrary
         {
             isAdminMutex.WaitOne();
 
-            if (!isAdminReaded)
+            if (!isAdminRead)
             {
-                WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-                bool hasAdministrativeRight = (pricipal.IsInRole(WindowsBuiltInRole.Administrator));
+                WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+                bool hasAdministrativeRight = (principal.IsInRole(WindowsBuiltInRole.Administrator));
                 if (hasAdministrativeRight == true)
                 {
                     previousResult = true;
@@ -315,7 +315,7 @@ namespace Alririo.Empowering.ePerformance.ePerformanceLibrary
                     previousResult = false;
                 }
 
-                isAdminReaded = true;
+                isAdminRead = true;
             }
 
             isAdminMutex.ReleaseMutex();

@@ -653,11 +653,11 @@ namespace Alririo.Empowering.ePerformance.PriroNor
                     RegControl.RegSetValue(autoMemOptStateRegistry, 0);
                     releaseThread(autoMemOptThread);
                     break;
-                case (int)PipeCommand.AUTOINFOMSTART:
+                case (int)PipeCommand.AUTOINFORMSTART:
                     autoInformState = true;
                     RegControl.RegSetValue(autoInformStateRegistry, 1);
                     break;
-                case (int)PipeCommand.AUTOINFOMSTOP:
+                case (int)PipeCommand.AUTOINFORMSTOP:
                     autoInformState = false;
                     RegControl.RegSetValue(autoInformStateRegistry, 0);
                     break;

@@ -31,7 +31,7 @@ namespace Alririo.Empowering.ePerformance.Plugin.Views
         #region ISpeedView Members
         public void SetTurboStartupState(bool turboStartupEnabled) { showState(turboStartup, turboStartupEnabled); }
         public void SetTurboShutdownState(bool turboShutdownEnabled) { showState(turboShutdown, turboShutdownEnabled); }
-        public void SetPerformanceEnhanceState(bool perfromanceEnhanceEnabled) { showState(performanceEnhance, perfromanceEnhanceEnabled); }
+        public void SetPerformanceEnhanceState(bool performanceEnhanceEnabled) { showState(performanceEnhance, performanceEnhanceEnabled); }
         public void SetDiskDefragState(bool diskDefragEnabled) { showState(diskDefrag, diskDefragEnabled); }
         public void SetNetworkBoosterState(bool networkBoosterEnabled) { showState(networkBooster, networkBoosterEnabled); }
         public SpeedPresenter Speed

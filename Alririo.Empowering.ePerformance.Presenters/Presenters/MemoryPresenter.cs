@@ -114,7 +114,7 @@ namespace Alririo.Empowering.ePerformance.Presenters
 
         public void FreeMemory(bool thread)
         {
-            memory.FreePhysicallMemory(thread);
+            memory.FreePhysicalMemory(thread);
         }
 
         public bool MemoryUpgradeSuggestion()
