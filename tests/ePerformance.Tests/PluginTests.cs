@@ -54,7 +54,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             ((Button)page.Controls.Find(name, false)[0]).PerformClick();
         }
 
-        // Job 1: the identity the host reads.
+        // The identity the host reads.
         [Fact]
         public void ItNamesItselfAndItsFeatures()
         {
@@ -64,7 +64,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.Equal(new[] { AppFeature.WIDGET, AppFeature.MODELIZATION }, plugin.AppFeatures.ToArray());
         }
 
-        // Job 2: the tooltip carries the free memory, and a timer asks the host to read it again.
+        // The tooltip carries the free memory, and a timer asks the host to read it again.
         [Fact]
         public void TheTooltipShowsFreeMemoryAndIsRefreshed()
         {
@@ -74,7 +74,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.True(Scratch.Eventually(() => updates > 0, 7));
         }
 
-        // Job 3: the images come from the plug-in's resources; without a cursor file the hand is
+        // The images come from the plug-in's resources; without a cursor file the hand is
         // used, and a cursor file under the base folder is the cursor that a control wears.
         [Fact]
         public void ImagesComeFromTheResourcesAndTheCursorFromItsFileElseTheHand()
@@ -135,7 +135,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             return shown;
         }
 
-        // Job 4: each function button enters its page; ShowPage goes back to Express.
+        // Each function button enters its page; ShowPage goes back to Express.
         [Fact]
         public void FunctionButtonsSwitchPagesAndShowPageResets()
         {
@@ -152,7 +152,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.True(((RadioButton)plugin.AppFuncBtns[0]).Checked);
         }
 
-        // Job 5: the express optimisation empties the express items; the advanced button leads to the Memory page.
+        // The express optimisation empties the express items; the advanced button leads to the Memory page.
         [Fact]
         public void ExpressOptimisationEmptiesTheExpressItemsAndAdvancedGoesToMemory()
         {
@@ -167,7 +167,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.True(((RadioButton)plugin.AppFuncBtns[1]).Checked);
         }
 
-        // Jobs 6 to 8 without the service: the figures, optimise now reloading them, the switches read back, no suggestion.
+        // Without the service: the figures, optimise now reloading them, the switches read back, no suggestion.
         [Fact]
         public void MemoryPageShowsTheFiguresAndReloadsThemAfterOptimising()
         {
@@ -186,7 +186,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.False(memory.Controls.Find("upgradeSuggestion", false)[0].Visible);
         }
 
-        // Jobs 9 and 10: each figure shows, and each empty action clears its own.
+        // Each figure shows, and each empty action clears its own.
         [Fact]
         public void DiskPageShowsEachFigureAndEachEmptyClearsIt()
         {
@@ -205,7 +205,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.True(Scratch.Eventually(() => names.Select(n => text(disk, n)).SequenceEqual(empty)));
         }
 
-        // Job 11: a switch writes the registry and keeps the state read back; a state shown by the presenter writes nothing.
+        // A switch writes the registry and keeps the state read back; a state shown by the presenter writes nothing.
         [Fact]
         public void SpeedSwitchesWriteTheRegistryAndShownStatesDoNotWriteBack()
         {
@@ -229,7 +229,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.Equal("20000", RegControl.RegGetValue(shutdown));
         }
 
-        // Job 12: the help file under the framework's base folder goes to the desktop's opener.
+        // The help file under the framework's base folder goes to the desktop's opener.
         [Fact]
         public void HelpOpensTheHelpFile()
         {
@@ -257,7 +257,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             }
         }
 
-        // Jobs 13 and 14 as the plug-in joins them: the widget gets the plug-in's presenters and is made anew after closing.
+        // As the plug-in joins it, the widget gets the plug-in's presenters and is made anew after closing.
         [Fact]
         public void TheWidgetSharesThePresentersAndIsMadeAnewAfterClosing()
         {

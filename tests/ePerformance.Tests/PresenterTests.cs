@@ -94,7 +94,7 @@ namespace Alririo.Empowering.ePerformance.Tests
 
     public class MemoryPresenterTests
     {
-        // Job 6: this machine's figures, and a trim reloads the attached page.
+        // This machine's figures, and a trim reloads the attached page.
         [Fact]
         public void FiguresAreThisMachinesAndOptimiseNowReloadsTheViews()
         {
@@ -141,7 +141,7 @@ namespace Alririo.Empowering.ePerformance.Tests
                 disk.RecycleBinSize, disk.RecentlyAccessedURLsNumber, disk.SavedInternetPwdsNumber };
         }
 
-        // Jobs 9 and 10: each figure comes from its own store, and each empty action clears only its own.
+        // Each figure comes from its own store, and each empty action clears only its own.
         [Fact]
         public void EachFigureIsReadAndEachEmptyClearsOnlyItsOwn()
         {
@@ -181,7 +181,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.Equal(new long[] { 0, 0, 2, 0, 3, 3 }, read(disk));
         }
 
-        // Job 10: emptying again while the first worker still runs starts no second worker.
+        // Emptying again while the first worker still runs starts no second worker.
         [Fact]
         public void EmptyingAgainWhileTheWorkerRunsStartsNoSecondWorker()
         {
@@ -195,7 +195,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.False(Scratch.Eventually(() => observer.Updates > 1, 1));
         }
 
-        // Jobs 9 and 10: history entries are counted and emptied whatever the length of the one before.
+        // History entries are counted and emptied whatever the length of the one before.
         [Fact]
         public void HistoryEntriesOfEveryLengthAreCountedAndEmptied()
         {
@@ -223,7 +223,7 @@ namespace Alririo.Empowering.ePerformance.Tests
 
     public class SpeedPresenterTests
     {
-        // Job 11: each switch writes its registry values, reads them back, and the page hears each change once.
+        // Each switch writes its registry values, reads them back, and the page hears each change once.
         [Fact]
         public void EachSwitchWritesReadsBackAndTellsThePageOnce()
         {

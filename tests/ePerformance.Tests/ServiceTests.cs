@@ -85,7 +85,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.Equal("OK", ServiceControlChannel.Request("stop PriroNorice"));
         }
 
-        // Job 16 with job 19: the history is restored at start, served over remoting, and saved with the new sample at stop.
+        // The history is restored at start, served over remoting, and saved with the new sample at stop.
         [Fact]
         public void HistoryIsRestoredServedAndSavedWithTheNewSample()
         {
@@ -106,7 +106,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.Equal(8 + 1201, saved.Length);
         }
 
-        // Jobs 17 and 18: the custom commands switch and persist the flags and write the log; under 1000 samples there are no ratios.
+        // The custom commands switch and persist the flags and write the log; under 1000 samples there are no ratios.
         [Fact]
         public void CustomCommandsSwitchAndPersistTheFlagsAndWriteTheLog()
         {
@@ -131,7 +131,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             Assert.Throws<InvalidOperationException>(() => controller.ExecuteCommand(230));
         }
 
-        // Job 18: a long high history opens the popup at start, which starts the statistics over.
+        // A long high history opens the popup at start, which starts the statistics over.
         [Fact]
         public void LongHighUseOpensThePopupAtStartAndStartsTheStatisticsOver()
         {
@@ -155,7 +155,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             stop();
         }
 
-        // Jobs 7 and 8: the memory page's switches reach the service and read back; the upgrade suggestion follows the history.
+        // The memory page's switches reach the service and read back; the upgrade suggestion follows the history.
         [Fact]
         public void MemoryPresenterSwitchesReachTheServiceAndTheSuggestionFollowsTheHistory()
         {

@@ -33,7 +33,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             return form.Controls.Find(name, false)[0].Text;
         }
 
-        // Job 15: alone, with no presenters, the widget shows its introduction and its button does nothing.
+        // Alone, with no presenters, the widget shows its introduction and its button does nothing.
         [Fact]
         public void AloneItShowsItsIntroductionAndTheButtonDoesNothing()
         {
@@ -47,7 +47,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             }
         }
 
-        // Job 13: the button frees memory and empties only the express items; hiding resets the figures.
+        // The button frees memory and empties only the express items; hiding resets the figures.
         [Fact]
         public void ExpressOptimisationShowsWhatItFreedAndHidingResets()
         {
@@ -79,7 +79,7 @@ namespace Alririo.Empowering.ePerformance.Tests
             }
         }
 
-        // Job 14: a click posts WM_ETFLAUNCH with 5000 to the framework's window; a drag moves the widget and posts nothing.
+        // A click posts WM_ETFLAUNCH with 5000 to the framework's window; a drag moves the widget and posts nothing.
         [Fact]
         public void AClickLaunchesTheFrameworkPageAndADragMovesTheWidget()
         {
