@@ -87,7 +87,7 @@ namespace Alririo.Empowering.ePerformance.ePerformanceLibrary
         static private bool previousResult = false;
         static private Mutex isAdminMutex = new Mutex();
 
-        private static System.Collections.ArrayList win32OpenRegValue(string valuename, Win32RegOpenType optype)
+        private static ArrayList win32OpenRegValue(string valuename, Win32RegOpenType optype)
         {
             ///
             ///  pre-process
@@ -166,7 +166,7 @@ namespace Alririo.Empowering.ePerformance.ePerformanceLibrary
 
         public static object Win32RegGetValue(string valuename)
         {
-            System.Collections.ArrayList fullargs = win32OpenRegValue(valuename, Win32RegOpenType.read);
+            ArrayList fullargs = win32OpenRegValue(valuename, Win32RegOpenType.read);
 
             //
             //  User input is wrong due to open reg failed
@@ -228,7 +228,7 @@ namespace Alririo.Empowering.ePerformance.ePerformanceLibrary
 
         public static void Win32RegSetValue(string valuename, object assign)
         {
-            System.Collections.ArrayList fullargs = win32OpenRegValue(valuename, Win32RegOpenType.write);
+            ArrayList fullargs = win32OpenRegValue(valuename, Win32RegOpenType.write);
 
              //
             //  User input is wrong due to open reg failed

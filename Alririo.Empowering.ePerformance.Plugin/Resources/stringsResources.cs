@@ -72,7 +72,6 @@ namespace Alririo.Empowering.ePerformance.Plugin.Resources {
                 return (string)ResourceManager.GetObject("Tooltip", _resourceCulture);
             }
         }
-    }
-
         #endregion
+    }
 }
